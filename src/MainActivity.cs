@@ -722,7 +722,7 @@ namespace FPUploader
 			// The largest width and height across all images set which resize options are offered.
 			for (int i=0; i < receivedImages.Length; ++i)
 			{
-				BitmapHelpers.GetBitmapSize (BitmapHelpers.GetRealPathFromURI (this, receivedImages [i]), out imageWidth, out imageHeight);
+				BitmapHelpers.GetBitmapSize (BitmapHelpers.GetRealPathFromURI (this, receivedImages [i]), ref imageWidth, ref imageHeight);
 				if (imageWidth > maxWidth)
 					maxWidth = imageWidth;
 				if (imageHeight > maxHeight)
@@ -767,7 +767,7 @@ namespace FPUploader
 			{
 				try
 				{
-					currentImage = BitmapHelpers.LoadAndResizeBitmap (_path, imageHeight, displayHeight, out realWidth, out realHeight);
+					currentImage = BitmapHelpers.LoadAndResizeBitmap (_path, imageHeight, displayHeight, ref realWidth, ref realHeight);
 					ParcelFileDescriptor fd = this.ContentResolver.OpenFileDescriptor (this.currentImageUri, "r");
 					fileSize = fd.StatSize;
 
@@ -883,7 +883,7 @@ namespace FPUploader
 				{
 					if (nameResTemp [i] != "")
 					{
-						nameRes [i] = BitmapHelpers.ResizeBitmapSaveToDirectory (nameResTemp [i], resizePixels, this.ApplicationContext.CacheDir.Path, out imageInfo);
+						nameRes [i] = BitmapHelpers.ResizeBitmapSaveToDirectory (nameResTemp [i], resizePixels, this.ApplicationContext.CacheDir.Path, ref imageInfo);
 
 						// A resize counts as done only when it produced a path and a non-empty
 						// file; otherwise the original path is kept.

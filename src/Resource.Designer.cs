@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("FPUploader.Resource", IsApplication=true)]
+
 namespace FPUploader {
 	
 	
@@ -40,6 +42,12 @@ namespace FPUploader {
             public const int notifyicon = 2130837506;
 
 
+			// aapt resource value: 0x7f020003
+			public const int fastpic48 = 2130837507;
+			
+			// aapt resource value: 0x7f020004
+			public const int icon = 2130837508;
+			
             static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -170,6 +178,81 @@ namespace FPUploader {
 			// aapt resource value: 0x7f060008
 			public const int textViewProgress = 2131034120;
 			
+			// aapt resource value: 0x7f060028
+			public const int btnCopyURL = 2131099688;
+			
+			// aapt resource value: 0x7f060029
+			public const int btnCopyURLForum = 2131099689;
+			
+			// aapt resource value: 0x7f06002a
+			public const int btnCopyURLPreview = 2131099690;
+			
+			// aapt resource value: 0x7f06002b
+			public const int btnSettings = 2131099691;
+			
+			// aapt resource value: 0x7f06002c
+			public const int btnSettingsSubmit = 2131099692;
+			
+			// aapt resource value: 0x7f06002d
+			public const int btnShareURL = 2131099693;
+			
+			// aapt resource value: 0x7f06002e
+			public const int btnUseCamera = 2131099694;
+			
+			// aapt resource value: 0x7f06002f
+			public const int btnUseGallery = 2131099695;
+			
+			// aapt resource value: 0x7f060030
+			public const int btnViewImage = 2131099696;
+			
+			// aapt resource value: 0x7f060031
+			public const int chkResize = 2131099697;
+			
+			// aapt resource value: 0x7f060032
+			public const int customResizeSizeLayout = 2131099698;
+			
+			// aapt resource value: 0x7f060033
+			public const int customResizeSpinner = 2131099699;
+			
+			// aapt resource value: 0x7f060034
+			public const int customResizeTextView = 2131099700;
+			
+			// aapt resource value: 0x7f060035
+			public const int imageView = 2131099701;
+			
+			// aapt resource value: 0x7f060036
+			public const int imageView_uploaded = 2131099702;
+			
+			// aapt resource value: 0x7f060037
+			public const int layoutResize = 2131099703;
+			
+			// aapt resource value: 0x7f060038
+			public const int radioResize1280 = 2131099704;
+			
+			// aapt resource value: 0x7f060039
+			public const int radioResize640 = 2131099705;
+			
+			// aapt resource value: 0x7f06003a
+			public const int radioResize800 = 2131099706;
+			
+			// aapt resource value: 0x7f06003b
+			public const int radioResizeStyle = 2131099707;
+			
+			// aapt resource value: 0x7f06003c
+			public const int textProgress = 2131099708;
+			
+			// aapt resource value: 0x7f06003d
+			public const int txtFastPicURL = 2131099709;
+			
+			// aapt resource value: 0x7f06003e
+			public const int txtImageUploadInfo = 2131099710;
+			
+			// aapt resource value: 0x7f06003f
+			public const int txtInfoFailed = 2131099711;
+			
+			// aapt resource value: 0x7f060040
+			public const int txtInfoUploaded = 2131099712;
+			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -188,6 +271,12 @@ namespace FPUploader {
 			
 			// aapt resource value: 0x7f030002
 			public const int Uploaded = 2130903042;
+			
+			// aapt resource value: 0x7f030003
+			public const int activity_upload = 2130903043;
+			
+			// aapt resource value: 0x7f030004
+			public const int settingsDialogLayout = 2130903044;
 			
 			static Layout() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -336,6 +425,99 @@ namespace FPUploader {
 			
 			// aapt resource value: 0x7f040008
 			public const int warningImageTooBig = 2130968584;
+			
+			// aapt resource value: 0x7f04002e
+			public const int errorGetResponse = 2130968622;
+			
+			// aapt resource value: 0x7f04002f
+			public const int errorInitialization = 2130968623;
+			
+			// aapt resource value: 0x7f040030
+			public const int errorOpenFile = 2130968624;
+			
+			// aapt resource value: 0x7f040031
+			public const int errorReadXML = 2130968625;
+			
+			// aapt resource value: 0x7f040032
+			public const int errorSendRequest = 2130968626;
+			
+			// aapt resource value: 0x7f040033
+			public const int notificationFirstStop = 2130968627;
+			
+			// aapt resource value: 0x7f040034
+			public const int notificationFirstUpload = 2130968628;
+			
+			// aapt resource value: 0x7f040035
+			public const int sendChunkText = 2130968629;
+			
+			// aapt resource value: 0x7f040036
+			public const int strCopiedForumLink = 2130968630;
+			
+			// aapt resource value: 0x7f040037
+			public const int strCopiedLink = 2130968631;
+			
+			// aapt resource value: 0x7f040038
+			public const int strCopiedPreviewLink = 2130968632;
+			
+			// aapt resource value: 0x7f040039
+			public const int strFileSize = 2130968633;
+			
+			// aapt resource value: 0x7f04003a
+			public const int strFilesUploaded = 2130968634;
+			
+			// aapt resource value: 0x7f04003b
+			public const int strFilesUploadFailed = 2130968635;
+			
+			// aapt resource value: 0x7f04003c
+			public const int strHeight = 2130968636;
+			
+			// aapt resource value: 0x7f04003d
+			public const int strImageLoadFailed = 2130968637;
+			
+			// aapt resource value: 0x7f04003e
+			public const int strImageLoadFailedOutOfMem = 2130968638;
+			
+			// aapt resource value: 0x7f04003f
+			public const int strImageSelectInfo = 2130968639;
+			
+			// aapt resource value: 0x7f040040
+			public const int strImageToBigResize = 2130968640;
+			
+			// aapt resource value: 0x7f040041
+			public const int strImageToUpload = 2130968641;
+			
+			// aapt resource value: 0x7f040042
+			public const int strOfFiles = 2130968642;
+			
+			// aapt resource value: 0x7f040043
+			public const int strPrivacyPolicyText = 2130968643;
+			
+			// aapt resource value: 0x7f040044
+			public const int strPrivacyPolicyTitle = 2130968644;
+			
+			// aapt resource value: 0x7f040045
+			public const int strSelectSharingMethod = 2130968645;
+			
+			// aapt resource value: 0x7f040046
+			public const int strSettingsTitle = 2130968646;
+			
+			// aapt resource value: 0x7f040047
+			public const int strUploadFailed = 2130968647;
+			
+			// aapt resource value: 0x7f040048
+			public const int strUploadFinished = 2130968648;
+			
+			// aapt resource value: 0x7f040049
+			public const int strUploadFinishedInfo = 2130968649;
+			
+			// aapt resource value: 0x7f04004a
+			public const int strUploadFinishedNotify = 2130968650;
+			
+			// aapt resource value: 0x7f04004b
+			public const int strViewImageChooser = 2130968651;
+			
+			// aapt resource value: 0x7f04004c
+			public const int strWidth = 2130968652;
 			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
