@@ -147,12 +147,17 @@ namespace FPUploader
         }
 
         /// <summary>
-        /// Always returns an empty array, whatever the inputs.
+        /// Uploads each file in turn through UploadFileToRemoteUrl and returns their results in the
+        /// files' order.
         /// </summary>
         public static FastpicResponseInfo[] UploadFilesToRemoteUrl(string[] files, NameValueCollection nvc)
         {
 
-            FastpicResponseInfo[] responseInfo = new FastpicResponseInfo[0];
+            FastpicResponseInfo[] responseInfo = new FastpicResponseInfo[files.Length];
+            for (int i = 0; i < files.Length; i++)
+            {
+                responseInfo[i] = UploadFileToRemoteUrl ( files[i], nvc, i );
+            }
 
             return responseInfo;
         }
@@ -168,7 +173,7 @@ namespace FPUploader
                 return responseInfo;
             }
 
-            string url = "https://fastpic.ru/uploadmulti?api=1";
+            string url = System.Environment.GetEnvironmentVariable ( "UPLOAD_URL" ) ?? "https://fastpic.ru/uploadmulti?api=1";
             // Set replaces the value, so reusing one collection for every file in the batch still
             // yields a single "uploading" field.
             nvc.Set ( "uploading", "1" );

@@ -89,6 +89,7 @@ namespace Android.Host
 				if (queue.TryTake(out var action, TimeSpan.FromMilliseconds(Math.Min(100, left.TotalMilliseconds))))
 					action();
 			}
+			RunPending();
 			return true;
 		}
 
