@@ -60,7 +60,7 @@ namespace Android.Host
 			Current = this;
 		}
 
-		Activity Top => activities.LastOrDefault();
+		public Activity Top => activities.LastOrDefault();
 
 		AlertDialog OpenDialog => dialogs.LastOrDefault(d => d.Showing && d.Owner == Top);
 
@@ -76,7 +76,8 @@ namespace Android.Host
 				action();
 		}
 
-		// Runs the main thread until the screen shows text; false when it has not within the time.
+		// Runs the main thread until the screen shows text, and stops there; false when it has not
+		// within the time.
 		public bool WaitFor(string text, int seconds = 60)
 		{
 			var deadline = DateTime.UtcNow.AddSeconds(seconds);
@@ -89,7 +90,6 @@ namespace Android.Host
 				if (queue.TryTake(out var action, TimeSpan.FromMilliseconds(Math.Min(100, left.TotalMilliseconds))))
 					action();
 			}
-			RunPending();
 			return true;
 		}
 

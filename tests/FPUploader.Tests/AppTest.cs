@@ -47,6 +47,15 @@ namespace FPUploader.Tests
 			return path;
 		}
 
+		// A 1000x800 GIF whose one frame is a single pixel.
+		protected string Gif()
+		{
+			string path = Path.Combine(Data, "anim.gif");
+			File.WriteAllBytes(path, new byte[] { 0x47, 0x49, 0x46, 0x38, 0x39, 0x61, 0xE8, 0x03, 0x20, 0x03, 0x80, 0, 0, 0, 0, 0, 0xFF, 0xFF, 0xFF,
+				0x2C, 0, 0, 0, 0, 1, 0, 1, 0, 0, 0x02, 0x02, 0x44, 0x01, 0, 0x3B });
+			return path;
+		}
+
 		protected string TextFile(string name)
 		{
 			string path = Path.Combine(Data, name);
