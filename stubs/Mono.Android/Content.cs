@@ -133,7 +133,7 @@ namespace Android.Content
 			Component = type;
 		}
 
-		internal Type Component { get; }
+		internal Type Component { get; set; }
 
 		public string Action { get; private set; }
 

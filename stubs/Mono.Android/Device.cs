@@ -122,7 +122,7 @@ namespace Android.Host
 
 		public void Seek(string name, int progress)
 		{
-			ShownView<SeekBar>(name).SetProgress(progress, true);
+			ShownView<SeekBar>(name).Progress = progress;
 			RunPending();
 		}
 
@@ -182,7 +182,8 @@ namespace Android.Host
 			else
 				intent.PutParcelableArrayListExtra(Intent.ExtraStream, new Java.Util.ArrayList(uris));
 			var target = Resources.ActivityFor(intent) ?? throw new InvalidOperationException("no activity takes " + intent.Action + " of " + type);
-			StartActivity(null, new Intent(Application, target).SetAction(intent.Action).SetType(type), -1, intent.ExtrasMap);
+			intent.Component = target;
+			StartActivity(null, intent, -1);
 			RunPending();
 		}
 
@@ -257,7 +258,7 @@ namespace Android.Host
 		#endregion
 
 		#region the system's work
-		internal void StartActivity(Activity caller, Intent intent, int requestCode, Dictionary<string, object> extras = null)
+		internal void StartActivity(Activity caller, Intent intent, int requestCode)
 		{
 			if (intent.Component == null)
 			{
@@ -271,9 +272,6 @@ namespace Android.Host
 			{
 				var activity = (Activity)Activator.CreateInstance(intent.Component);
 				activity.Intent = intent;
-				if (extras != null)
-					foreach (var extra in extras)
-						intent.ExtrasMap[extra.Key] = extra.Value;
 				activity.Caller = caller;
 				activity.RequestCode = requestCode;
 				Top?.PerformPause();

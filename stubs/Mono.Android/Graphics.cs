@@ -20,8 +20,6 @@ namespace Android.Graphics
 
 		public int Height { get; }
 
-		public bool IsRecycled => Pixels == null;
-
 		public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
 		{
 			var sampling = filter ? new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.None) : new SKSamplingOptions(SKFilterMode.Nearest);

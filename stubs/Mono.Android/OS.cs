@@ -19,11 +19,6 @@ namespace Android.OS
 	{
 		internal readonly Dictionary<string, object> Values;
 
-		public Bundle()
-		{
-			Values = new Dictionary<string, object>();
-		}
-
 		internal Bundle(Dictionary<string, object> values)
 		{
 			Values = new Dictionary<string, object>(values);

@@ -276,26 +276,24 @@ namespace Android.Widget
 					return;
 				max = Math.Max(value, 0);
 				progress = Math.Min(progress, max);
-				OnProgressRefresh(false);
+				OnProgressRefresh();
 			}
 		}
 
 		public int Progress
 		{
 			get => progress;
-			set => SetProgress(value, false);
+			set
+			{
+				value = Math.Clamp(value, 0, max);
+				if (value == progress)
+					return;
+				progress = value;
+				OnProgressRefresh();
+			}
 		}
 
-		internal void SetProgress(int value, bool fromUser)
-		{
-			value = Math.Clamp(value, 0, max);
-			if (value == progress)
-				return;
-			progress = value;
-			OnProgressRefresh(fromUser);
-		}
-
-		internal virtual void OnProgressRefresh(bool fromUser)
+		internal virtual void OnProgressRefresh()
 		{
 		}
 
@@ -306,25 +304,22 @@ namespace Android.Widget
 	{
 		public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
 
-		internal override void OnProgressRefresh(bool fromUser)
+		internal override void OnProgressRefresh()
 		{
-			ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, Progress, fromUser));
+			ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, Progress));
 		}
 
 		public class ProgressChangedEventArgs : EventArgs
 		{
-			public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser)
+			public ProgressChangedEventArgs(SeekBar seekBar, int progress)
 			{
 				SeekBar = seekBar;
 				Progress = progress;
-				FromUser = fromUser;
 			}
 
 			public SeekBar SeekBar { get; }
 
 			public int Progress { get; }
-
-			public bool FromUser { get; }
 		}
 	}
 
