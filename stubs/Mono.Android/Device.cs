@@ -108,8 +108,8 @@ namespace Android.Host
 			RunPending();
 		}
 
-		// Clicks the open dialog's button with that text or its view with that id name, else the
-		// top activity's view.
+		// Clicks the open dialog's button with that text or its view with that id name; with no
+		// dialog open, the top activity's view.
 		public void Tap(string name)
 		{
 			var dialog = OpenDialog;
@@ -139,7 +139,7 @@ namespace Android.Host
 		// request by copying the file to the output that it named.
 		public void Pick(string file)
 		{
-			var (caller, requestCode, intent) = request ?? throw new InvalidOperationException("no picker or camera is open");
+			var intent = (request ?? throw new InvalidOperationException("no picker or camera is open")).intent;
 			if (!File.Exists(file))
 				throw new InvalidOperationException("no file " + file);
 			Intent data = null;
