@@ -120,7 +120,7 @@ namespace FPUploader
                 {
                     // Document URIs carry "type:id" in the last segment. The id after the colon is
                     // looked up against the image table's _ID, first on external storage, then on
-                    // internal storage if the query returns no cursor.
+                    // internal storage if that query returns no cursor or no row.
                     if (contentUri.Host.Contains("android.providers.media.documents"))
                     {
                         String document_id = contentUri.LastPathSegment.Split(':')[1];
@@ -130,8 +130,10 @@ namespace FPUploader
 
                         cursor = (CursorWrapper)context.ContentResolver.Query(MediaStore.Images.Media.ExternalContentUri, column, sel, new string[] { document_id }, null);
 
-                        if (cursor == null) //had no result, so look in internal
+                        if (cursor == null || !cursor.MoveToFirst()) //had no result, so look in internal
                         {
+                            if (cursor != null)
+                                cursor.Close();
                             cursor = (CursorWrapper)context.ContentResolver.Query(MediaStore.Images.Media.InternalContentUri, column, sel, new string[] { document_id }, null);
                         }
                         
@@ -299,6 +301,7 @@ namespace FPUploader
             options.InPreferQualityOverSpeed = true;
 
             Bitmap resizedBitmap = null;
+            FileStream outStream = null;
 
             //create temp resized image
             try
@@ -306,12 +309,14 @@ namespace FPUploader
                 Bitmap tempResized = BitmapFactory.DecodeFile(ImageToResizePath, options);
                 resizedBitmap = Bitmap.CreateScaledBitmap(tempResized, newWidth, newHeight, true);
                 // The full decode is recycled at once, so only the scaled copy stays in memory
-                // while compressing.
-                tempResized.Recycle();
+                // while compressing. When the decode already has the new size, scaling returns it
+                // as it is, and it is kept.
+                if (resizedBitmap != tempResized)
+                    tempResized.Recycle();
 
                 resizedPath = System.IO.Path.Combine(FilePathToSave, String.Format("FastPicResize_{0}.{1}", Guid.NewGuid(),mimeTypeExtension));
 
-                FileStream outStream = System.IO.File.Create(resizedPath);
+                outStream = System.IO.File.Create(resizedPath);
 
                 // Quality 90 only affects JPEG; PNG compression ignores the quality value.
                 resizedBitmap.Compress(compressFormat, 90, outStream);
@@ -338,6 +343,8 @@ namespace FPUploader
             {
                 // An exception gives "", but the file may already be partly written and outInfo
                 // may hold the new sizes.
+                if (outStream != null)
+                    outStream.Close();
                 return "";
             }
         }

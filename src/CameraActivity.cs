@@ -60,7 +60,8 @@ namespace FPUploader
             }
             catch (Exception)
             {
-                Application.Context.GetString(Resource.String.errorNoCamera);
+                Toast.MakeText(this, GetString(Resource.String.errorNoCamera), ToastLength.Long).Show();
+                Finish();
             }
         }
 

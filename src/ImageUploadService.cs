@@ -45,7 +45,7 @@ namespace FPUploader
                 var context = Application.Context;
                 // Request code 777 matches the foreground notification id. CancelCurrent replaces
                 // any earlier pending intent with the same code.
-                var notificationIntent = PendingIntent.GetActivity ( context, 777, intent, PendingIntentFlags.CancelCurrent );
+                var notificationIntent = PendingIntent.GetActivity ( context, 777, new Intent ( context, typeof ( MainActivity ) ), PendingIntentFlags.CancelCurrent );
                 notification.SetLatestEventInfo ( context, "Fastpic.ru Uploader", GetString(Resource.String.notificationFirstUpload), notificationIntent );
                 StartForeground ( 777, notification );
 
@@ -129,8 +129,12 @@ namespace FPUploader
                             fpIntent.PutExtra ( "responseinfoviewfullurls", ViewFullURLs );
                             fpIntent.PutExtra ( "responseinfothumbpaths", ThumbPaths );
                             fpIntent.PutExtra ( "responseinfosessionurls", SessionURLs );
+                            StopSelf ( startId );
                             Application.Context.SendBroadcast ( fpIntent );
                         } );
+                        // The worker stops the service once its uploads are done, just before the
+                        // result broadcast.
+                        return base.OnStartCommand ( intent, flags, startId );
                     }
 
                 }
@@ -140,8 +144,7 @@ namespace FPUploader
 
             }
 
-            // This runs as soon as the work item is queued, not when the uploads finish. The
-            // worker keeps running on the thread pool.
+            // Reached only when no upload was queued.
             StopSelf ();
             return base.OnStartCommand ( intent, flags, startId );
         }
@@ -249,9 +252,10 @@ namespace FPUploader
             byte[] tempImageStrBytes = System.Text.Encoding.UTF8.GetBytes ( tempImageStr );
             imageStream.Write ( tempImageStrBytes, 0, tempImageStrBytes.Length );
 
+            FileStream fileStream = null;
             try
             {
-                FileStream fileStream = new FileStream (file, FileMode.Open, FileAccess.Read);
+                fileStream = new FileStream (file, FileMode.Open, FileAccess.Read);
                 byte[] buffer = new byte[1024];
                 int bytesRead = 0;
                 while ( ( bytesRead = fileStream.Read ( buffer, 0, buffer.Length ) ) != 0 )
@@ -263,6 +267,8 @@ namespace FPUploader
             }
             catch (Exception)
             {
+                if ( fileStream != null )
+                    fileStream.Close ();
                 responseInfo.Error = Application.Context.GetString(Resource.String.errorOpenFile);
                 return responseInfo;
             }
@@ -352,7 +358,7 @@ namespace FPUploader
                 {
                     if (responseXMLReader.NodeType == XmlNodeType.Element) {
                         newTagName = responseXMLReader.Name;
-                        newTagText = responseXMLReader.ReadElementContentAsString ();
+                        newTagText = responseXMLReader.ReadString ();
 
                         switch (newTagName)
                         {

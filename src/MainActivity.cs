@@ -740,14 +740,18 @@ namespace FPUploader
 
 		protected void ShowImage(Android.Net.Uri receivedImage)
 		{			
-			// The previous preview bitmap is recycled before a new one replaces it, to free its
-			// memory.
+			// The previous preview bitmap is taken off the view and recycled before a new one
+			// replaces it, to free its memory.
 			if (currentImage != null)
+			{
+				FindViewById<ImageView>(Resource.Id.imageView).SetImageBitmap (null);
 				currentImage.Recycle ();
+			}
 
 			ImageView _imageView = FindViewById<ImageView>(Resource.Id.imageView);			
 
 			currentImageUri = receivedImage;
+			currentImageUris = null;
 
 			string _path = "";
 			_path = BitmapHelpers.GetRealPathFromURI (this, currentImageUri);
@@ -901,7 +905,7 @@ namespace FPUploader
 							checkResult[i] = true;
 						}
 					}
-					if (checkResult [i])
+					if (checkResult [i] || nameRes [i] == null)
 						nameRes [i] = nameResTemp [i]; //copy without resize
 				}
 			}

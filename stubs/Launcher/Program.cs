@@ -20,7 +20,7 @@ while ((line = Console.ReadLine()) != null)
 		case "":
 			break;
 		case "show":
-			Console.Write(device.Show());
+			Run(() => Console.Write(device.Show()));
 			break;
 		case "tap":
 			Run(() => device.Tap(rest));

@@ -185,6 +185,7 @@ namespace Android.App
 	public abstract class Service : Context
 	{
 		internal int ForegroundId = -1;
+		internal int LastStartId;
 
 		public virtual void OnCreate()
 		{
@@ -206,6 +207,16 @@ namespace Android.App
 		public void StopSelf()
 		{
 			Device.Current.StopService(this);
+		}
+
+		// Stops the service only when startId is its latest start; any thread may call it.
+		public void StopSelf(int startId)
+		{
+			Device.Current.Post(() =>
+			{
+				if (startId == LastStartId)
+					Device.Current.StopService(this);
+			});
 		}
 	}
 

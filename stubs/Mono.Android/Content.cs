@@ -88,6 +88,13 @@ namespace Android.Content
 		}
 	}
 
+	public class ActivityNotFoundException : Java.Lang.RuntimeException
+	{
+		public ActivityNotFoundException(string message) : base(message)
+		{
+		}
+	}
+
 	public class IntentFilter : Java.Lang.Object
 	{
 		readonly string action;

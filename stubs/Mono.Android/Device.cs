@@ -62,6 +62,11 @@ namespace Android.Host
 
 		public Activity Top => activities.LastOrDefault();
 
+		// Whether an app answers the camera's request; a device may have none.
+		public bool HasCameraApp { get; set; } = true;
+
+		public bool IsRunning(Type service) => services.ContainsKey(service);
+
 		AlertDialog OpenDialog => dialogs.LastOrDefault(d => d.Showing && d.Owner == Top);
 
 		internal void Post(Action action)
@@ -262,6 +267,8 @@ namespace Android.Host
 		{
 			if (intent.Component == null)
 			{
+				if (intent.Action == MediaStore.ActionImageCapture && !HasCameraApp)
+					throw new ActivityNotFoundException("No activity found to handle " + Describe(intent));
 				if (requestCode >= 0)
 					Post(() => { request = (caller, requestCode, intent); caller.PerformPause(); });
 				else
@@ -316,16 +323,25 @@ namespace Android.Host
 					services[intent.Component] = service;
 					service.OnCreate();
 				}
-				service.OnStartCommand(intent, 0, ++startId);
+				service.LastStartId = ++startId;
+				service.OnStartCommand(intent, 0, startId);
 			});
 		}
 
 		internal void StopService(Service service)
 		{
 			services.Remove(service.GetType());
+			int n = -1;
 			if (service.ForegroundId >= 0)
 				lock (notifications)
-					notifications.RemoveAll(n => n.tag == null && n.id == service.ForegroundId);
+				{
+					n = notifications.FindIndex(e => e.tag == null && e.id == service.ForegroundId);
+					if (n >= 0)
+						notifications.RemoveAt(n);
+				}
+			// Those after it move up one place.
+			if (n >= 0)
+				Report("notification " + (n + 1) + " removed");
 		}
 
 		internal IBinder PeekService(Intent intent)

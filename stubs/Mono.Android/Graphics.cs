@@ -20,8 +20,13 @@ namespace Android.Graphics
 
 		public int Height { get; }
 
+		internal bool IsRecycled => Pixels == null;
+
+		// At the source's own size the source itself comes back, as on Android.
 		public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
 		{
+			if (dstWidth == src.Width && dstHeight == src.Height)
+				return src;
 			var sampling = filter ? new SKSamplingOptions(SKFilterMode.Linear, SKMipmapMode.None) : new SKSamplingOptions(SKFilterMode.Nearest);
 			return new Bitmap(src.Pixels.Resize(new SKImageInfo(dstWidth, dstHeight, src.Pixels.ColorType, src.Pixels.AlphaType), sampling));
 		}
@@ -29,6 +34,8 @@ namespace Android.Graphics
 		// The quality counts for JPEG only.
 		public bool Compress(CompressFormat format, int quality, Stream stream)
 		{
+			if (IsRecycled)
+				throw new Java.Lang.RuntimeException("Can't compress a recycled bitmap");
 			using var image = SKImage.FromBitmap(Pixels);
 			using var data = image.Encode(format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality);
 			if (data == null)

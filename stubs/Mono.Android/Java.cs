@@ -12,6 +12,13 @@ namespace Java.Lang
 		{
 		}
 	}
+
+	public class RuntimeException : Exception
+	{
+		public RuntimeException(string message) : base(message)
+		{
+		}
+	}
 }
 
 namespace Java.IO

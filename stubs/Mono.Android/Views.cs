@@ -332,6 +332,7 @@ namespace Android.Widget
 			bitmap = bm;
 		}
 
-		internal override string State => bitmap == null ? " no bitmap" : " bitmap " + bitmap.Width + "x" + bitmap.Height;
+		// Drawing a recycled bitmap fails, as Android's canvas does.
+		internal override string State => bitmap == null ? " no bitmap" : bitmap.IsRecycled ? throw new Java.Lang.RuntimeException("Canvas: trying to use a recycled bitmap") : " bitmap " + bitmap.Width + "x" + bitmap.Height;
 	}
 }

@@ -47,6 +47,15 @@ namespace FPUploader.Tests
 		}
 
 		[Fact]
+		public void ResizeToHalfSavesTheSampledImage()
+		{
+			var info = new BitmapHelpers.BitmapHelpersImageInfo();
+			string path = BitmapHelpers.ResizeBitmapSaveToDirectory(Image("two.jpg", 1280, 960), 640, Cache, ref info);
+			Assert.NotEqual("", path);
+			Assert.Equal((640, 480, new FileInfo(path).Length), (info.Width, info.Height, info.FileSize));
+		}
+
+		[Fact]
 		public void RealPathOfFileMediaAndDocumentUris()
 		{
 			string image = Image("a.jpg", 10, 10);

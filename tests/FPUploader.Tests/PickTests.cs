@@ -59,6 +59,26 @@ namespace FPUploader.Tests
 		}
 
 		[Fact]
+		public void CameraWithoutACameraAppSaysSoAndReturns()
+		{
+			Device.HasCameraApp = false;
+			Device.Tap("btnUseCamera");
+			Assert.StartsWith("MainActivity", Screen);
+			Assert.Contains("toast: No camera app found", Screen);
+		}
+
+		[Fact]
+		public void ImageThatFailsToLoadTakesTheOldPreviewOff()
+		{
+			Device.Tap("btnUseGallery");
+			Device.Pick(Image("a.jpg", 700, 500));
+			Device.Back();
+			Device.Tap("btnUseGallery");
+			Device.Pick(TextFile("b.jpg"));
+			Assert.Contains("imageView ImageView no bitmap", Screen);
+		}
+
+		[Fact]
 		public void SharedImageIsShown()
 		{
 			Device.Share(Image("big.jpg", 3000, 2000));

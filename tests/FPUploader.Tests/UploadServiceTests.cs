@@ -27,23 +27,31 @@ namespace FPUploader.Tests
 			Assert.Equal("", noServer.ImagePath);
 		}
 
-		[Fact]
-		public void UploadSendsTheFormFieldsAndRejectsAnAnswerThatIsNotXml()
+		// Points the app at a server on this machine that answers one upload with the text, once
+		// release is done; gives the body that it got.
+		internal static Task<string> AnswerOnce(string text, Task release = null)
 		{
 			string address = UploadTests.ClosedAddress() + "/";
-			using var listener = new HttpListener();
+			var listener = new HttpListener();
 			listener.Prefixes.Add(address);
 			listener.Start();
-			var request = Task.Run(() =>
+			Environment.SetEnvironmentVariable("UPLOAD_URL", address + "uploadmulti");
+			return Task.Run(() =>
 			{
 				var context = listener.GetContext();
 				string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+				release?.Wait();
 				using (var answer = new StreamWriter(context.Response.OutputStream))
-					answer.Write("not xml");
+					answer.Write(text);
+				listener.Close();
 				return body;
 			});
-			Environment.SetEnvironmentVariable("UPLOAD_URL", address + "uploadmulti");
+		}
 
+		[Fact]
+		public void UploadSendsTheFormFieldsAndRejectsAnAnswerThatIsNotXml()
+		{
+			var request = AnswerOnce("not xml");
 			var fields = new NameValueCollection { { "check_orig_resize", "1" }, { "orig_resize", "640" } };
 			var result = ImageUploadService.UploadFileToRemoteUrl(Image("a.jpg", 10, 10), fields, 0);
 			Assert.Equal("XMLReadException", result.Status);
@@ -53,6 +61,14 @@ namespace FPUploader.Tests
 			Assert.Contains("name=\"orig_resize\"\r\n\r\n640\r\n", body);
 			Assert.Contains("name=\"uploading\"\r\n\r\n1\r\n", body);
 			Assert.Contains("name=\"file2\"; filename=\"" + Path.Combine(Data, "a.jpg") + "\"\r\nContent-Type: image/jpeg", body);
+		}
+
+		[Fact]
+		public void UploadReadsEveryFieldOfAnAnswerOnOneLine()
+		{
+			AnswerOnce("<response><status>ok</status><imageid>7</imageid><imagepath>http://host/a.jpg</imagepath><viewurl>http://host/view/7</viewurl></response>");
+			var result = ImageUploadService.UploadFileToRemoteUrl(Image("a.jpg", 10, 10), new NameValueCollection(), 0);
+			Assert.Equal(("ok", "7", "http://host/a.jpg", "http://host/view/7"), (result.Status, result.ImageID, result.ImagePath, result.ViewURL));
 		}
 
 		class Receiver : BroadcastReceiver

@@ -45,6 +45,36 @@ namespace FPUploader.Tests
 		}
 
 		[Fact]
+		public void ServiceRunsUntilItsUploadsEnd()
+		{
+			var release = new TaskCompletionSource();
+			UploadServiceTests.AnswerOnce("not xml", release.Task);
+			Device.Tap("btnUseGallery");
+			Device.Pick(Image("a.jpg", 700, 500));
+			Device.Tap("btnSettingsSubmit");
+			Wait("progressBar1");
+			Assert.True(Device.IsRunning(typeof(ImageUploadService)));
+
+			release.SetResult();
+			Wait("toast: Could not read the server's answer");
+			Assert.False(Device.IsRunning(typeof(ImageUploadService)));
+		}
+
+		[Fact]
+		public void PickAfterACancelledShareUploadsThePickedImage()
+		{
+			UseServer();
+			Device.Share(Image("a.jpg", 700, 500), Image("b.jpg", 300, 200));
+			Device.Back();
+			Device.Tap("btnUseGallery");
+			Device.Pick(Image("c.jpg", 70, 50));
+			Device.Tap("btnSettingsSubmit");
+			Wait("txtFastPicURL");
+			using var stored = Download(Link);
+			Assert.Equal(70, stored.Width);
+		}
+
+		[Fact]
 		public void ResultButtonsCopyTheCodesAndOpenChoosers()
 		{
 			UploadResizedTo640(Image("big.jpg", 3000, 2000));
@@ -92,7 +122,7 @@ namespace FPUploader.Tests
 			UploadResizedTo640(Image("big.jpg", 3000, 2000));
 			Wait("txtFastPicURL");
 			string link = Link;
-			Assert.Contains("notification 1: Fastpic.ru Uploader: Upload finished - 1", Screen);
+			Assert.Contains("notification 2: Fastpic.ru Uploader: Upload finished - 1", Screen);
 			Device.Back();
 			Assert.StartsWith("(no activity)", Screen);
 
