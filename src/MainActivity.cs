@@ -740,15 +740,15 @@ namespace FPUploader
 
 		protected void ShowImage(Android.Net.Uri receivedImage)
 		{			
+			ImageView _imageView = FindViewById<ImageView>(Resource.Id.imageView);			
+
 			// The previous preview bitmap is taken off the view and recycled before a new one
 			// replaces it, to free its memory.
 			if (currentImage != null)
 			{
-				FindViewById<ImageView>(Resource.Id.imageView).SetImageBitmap (null);
+				_imageView.SetImageBitmap (null);
 				currentImage.Recycle ();
 			}
-
-			ImageView _imageView = FindViewById<ImageView>(Resource.Id.imageView);			
 
 			currentImageUri = receivedImage;
 			currentImageUris = null;
