@@ -2,7 +2,7 @@ using Xunit;
 
 namespace FPUploader.Tests
 {
-	// Jobs 3 to 7: an image from the gallery, the camera or a share, then the settings dialog.
+	// An image from the gallery, the camera or a share, then the settings dialog.
 	public class PickTests : AppTest
 	{
 		void AssertPreviewOf3000x2000()

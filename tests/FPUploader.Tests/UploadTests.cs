@@ -4,7 +4,7 @@ using Xunit;
 
 namespace FPUploader.Tests
 {
-	// Jobs 8 to 12: the upload through the service, its progress, the result screens and the notification.
+	// The upload through the service, its progress, the result screens and the notification.
 	public class UploadTests : AppTest
 	{
 		// An address on this machine where nothing listens.
