@@ -429,12 +429,12 @@ namespace FPUploader
 			var buttonCopyForumURL = FindViewById<Button> (Resource.Id.btnCopyURLForum);
 			var buttonCopyPreviewForumURL = FindViewById<Button> (Resource.Id.btnCopyURLPreview);
 
-			buttonCopyURL.Click += (object e, EventArgs o) => {
+			buttonCopyURL.Click += (object sender, EventArgs e) => {
 				clipboard.Text = imagePathToString;
 				Toast.MakeText (this, GetString (Resource.String.strCopiedLink), ToastLength.Short).Show ();
 			};
 
-			buttonShareURL.Click += (object e, EventArgs o) => 
+			buttonShareURL.Click += (object sender, EventArgs e) => 
 			{
 				var sharingIntent = new Intent (Android.Content.Intent.ActionSend);
 				sharingIntent.SetAction (Android.Content.Intent.ActionSend);
@@ -443,12 +443,12 @@ namespace FPUploader
 				this.StartActivity(Intent.CreateChooser(sharingIntent, GetString(Resource.String.strSelectSharingMethod)));
 			};
 
-			buttonCopyForumURL.Click += (object e, EventArgs o) => {
+			buttonCopyForumURL.Click += (object sender, EventArgs e) => {
 				clipboard.Text = forumPathToString;
 				Toast.MakeText (this, GetString (Resource.String.strCopiedForumLink), ToastLength.Short).Show ();
 			};
 
-			buttonCopyPreviewForumURL.Click += (object e, EventArgs o) => {
+			buttonCopyPreviewForumURL.Click += (object sender, EventArgs e) => {
 				clipboard.Text = previewPathToString;
 				Toast.MakeText (this, GetString (Resource.String.strCopiedPreviewLink), ToastLength.Short).Show ();
 			};
@@ -471,13 +471,13 @@ namespace FPUploader
 			Android.Text.ClipboardManager clipboard = (Android.Text.ClipboardManager)GetSystemService (Context.ClipboardService);
 
 			var buttonCopyURL = FindViewById<Button> (Resource.Id.btnCopyURL);
-			buttonCopyURL.Click += (object e, EventArgs o) => {
+			buttonCopyURL.Click += (object sender, EventArgs e) => {
 				clipboard.Text = responseInfo.ImagePath;
 				Toast.MakeText (this, GetString (Resource.String.strCopiedLink), ToastLength.Short).Show ();
 			};
 
 			var buttonShareURL = FindViewById<Button> (Resource.Id.btnShareURL);
-			buttonShareURL.Click += (object e, EventArgs o) => 
+			buttonShareURL.Click += (object sender, EventArgs e) => 
 			{
 				var sharingIntent = new Intent (Android.Content.Intent.ActionSend);
 				sharingIntent.SetAction (Android.Content.Intent.ActionSend);
@@ -487,19 +487,19 @@ namespace FPUploader
 			};
 
 			var buttonCopyForumURL = FindViewById<Button> (Resource.Id.btnCopyURLForum);
-			buttonCopyForumURL.Click += (object e, EventArgs o) => {
+			buttonCopyForumURL.Click += (object sender, EventArgs e) => {
 				clipboard.Text = "[URL=" + responseInfo.ViewURL + "][IMG]" + responseInfo.ImagePath + "[/IMG][/URL]";
 				Toast.MakeText (this, GetString (Resource.String.strCopiedForumLink), ToastLength.Short).Show ();
 			};
 
 			var buttonCopyPreviewForumURL = FindViewById<Button> (Resource.Id.btnCopyURLPreview);
-			buttonCopyPreviewForumURL.Click += (object e, EventArgs o) => {
+			buttonCopyPreviewForumURL.Click += (object sender, EventArgs e) => {
 				clipboard.Text = string.Format ("[URL={0}][IMG]{1}[/IMG][/URL]", responseInfo.ViewURL, responseInfo.ThumbPath);
 				Toast.MakeText (this, GetString (Resource.String.strCopiedPreviewLink), ToastLength.Short).Show ();
 			};
 
 			var buttonViewImage = FindViewById<Button> (Resource.Id.btnViewImage);
-			buttonViewImage.Click += (object e, EventArgs o) => {
+			buttonViewImage.Click += (object sender, EventArgs e) => {
 				Android.Net.Uri path = Android.Net.Uri.Parse (responseInfo.ViewURL);
 				Intent viewIntent = new Intent (Intent.ActionView);
 				viewIntent.SetData (path);
@@ -547,15 +547,15 @@ namespace FPUploader
 			progressBarText.Visibility = ViewStates.Invisible;
 			btnSettings.Visibility = ViewStates.Invisible;			
 
-			FindViewById<Button> (Resource.Id.btnUseCamera).Click += (object e, EventArgs o) => {
+			FindViewById<Button> (Resource.Id.btnUseCamera).Click += (object sender, EventArgs e) => {
 				StartActivityForResult (typeof(CameraActivity), REQCODE_PICK_FROM_CAMERA);
 			};
 
-			FindViewById<Button> (Resource.Id.btnUseGallery).Click += (object e, EventArgs o) => {
+			FindViewById<Button> (Resource.Id.btnUseGallery).Click += (object sender, EventArgs e) => {
 				StartActivityForResult (ImageProcessor.PickFromGallery (), REQCODE_PICK_FROM_FILE);
 			};
 
-			FindViewById<Button> (Resource.Id.btnPrivacyPolicy).Click += (object e, EventArgs o) => {
+			FindViewById<Button> (Resource.Id.btnPrivacyPolicy).Click += (object sender, EventArgs e) => {
 				ShowPrivacyPolicyDialog();
 			};
 		}
