@@ -213,7 +213,7 @@ namespace FPUploader
 				resizeRadioStyle.GetChildAt (i).Visibility = ViewStates.Visible;
 			}
 
-			var ResizeBar = alertDialog.FindViewById<SeekBar> (Resource.Id.customResizeSpinner);
+			var resizeBar = alertDialog.FindViewById<SeekBar> (Resource.Id.customResizeSpinner);
 
 			// A fixed size option is hidden only when both sides are below it, since the image
 			// would not shrink.
@@ -234,17 +234,17 @@ namespace FPUploader
 			// the longer side divided by the step, minus one. A 4000x3000 image gives floor(4000 /
 			// 160) - 1 = 24, that is 25 * 160 = 4000px at full progress.
 			if (imgWidth > imgHeight && (imgWidth > SEEKBAR_STEP_PIXEL || imgHeight > SEEKBAR_STEP_PIXEL))
-				ResizeBar.Max =  (int) Math.Floor (imgWidth / (double)SEEKBAR_STEP_PIXEL) - 1;
+				resizeBar.Max =  (int) Math.Floor (imgWidth / (double)SEEKBAR_STEP_PIXEL) - 1;
 			else
-				ResizeBar.Max = (int) Math.Floor (imgHeight / (double)SEEKBAR_STEP_PIXEL) - 1;
+				resizeBar.Max = (int) Math.Floor (imgHeight / (double)SEEKBAR_STEP_PIXEL) - 1;
 
 			// Capped at 30, so the largest custom size is 31 * 160 = 4960px however big the image
 			// is.
-			if (ResizeBar.Max > 30)
-				ResizeBar.Max = 30;
+			if (resizeBar.Max > 30)
+				resizeBar.Max = 30;
 			// Starting at the max means a custom resize defaults to the largest step the image
 			// allows.
-			ResizeBar.Progress = ResizeBar.Max;
+			resizeBar.Progress = resizeBar.Max;
 		}
 
 		void RadioButtonResizeChanged(object sender, RadioGroup.CheckedChangeEventArgs e, LinearLayout resizeBarLayout)
@@ -959,15 +959,14 @@ namespace FPUploader
 
 		void SubmitButtonClick(object sender, EventArgs e)
 		{
-			int Automatic = alertDialog.FindViewById<SeekBar> (Resource.Id.customResizeSpinner).Progress;
+			int resizeBarProgress = alertDialog.FindViewById<SeekBar> (Resource.Id.customResizeSpinner).Progress;
 
 			var chkResize = alertDialog.FindViewById<CheckBox>(Resource.Id.chkResize);
-			bool IsResizeChecked = chkResize.Checked;
-			isResizeNeeded = IsResizeChecked;
+			isResizeNeeded = chkResize.Checked;
 			// Only custom mode reads the seekbar; a preset size keeps the value set by
 			// RadioButtonResizeChanged. Progress 4 gives (4 + 1) * 160 = 800px.
 			if (isCustomResize )
-				resizePixels = (Automatic + 1) * SEEKBAR_STEP_PIXEL;
+				resizePixels = (resizeBarProgress + 1) * SEEKBAR_STEP_PIXEL;
 
 			alertDialog.Hide ();
 			// Resizing and starting the service run off the UI thread, so UI updates inside
