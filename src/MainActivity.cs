@@ -533,12 +533,6 @@ namespace FPUploader
 		{
 			SetContentView (Resource.Layout.Main);
 
-			// Set up the image
-			FindViewById<ImageView> (Resource.Id.imageView);
-
-			//txtImageUploadInfo
-			FindViewById<TextView> (Resource.Id.txtImageUploadInfo);
-
 			var progressBar = FindViewById<ProgressBar>(Resource.Id.progressBar1);
 			var progressBarText = FindViewById<TextView> (Resource.Id.textProgress);
 			var btnSettings = FindViewById<Button> (Resource.Id.btnSettings);
@@ -740,44 +734,43 @@ namespace FPUploader
 
 		protected void ShowImage(Android.Net.Uri receivedImage)
 		{			
-			ImageView _imageView = FindViewById<ImageView>(Resource.Id.imageView);			
+			ImageView imageView = FindViewById<ImageView>(Resource.Id.imageView);			
 
 			// The previous preview bitmap is taken off the view and recycled before a new one
 			// replaces it, to free its memory.
 			if (currentImage != null)
 			{
-				_imageView.SetImageBitmap (null);
+				imageView.SetImageBitmap (null);
 				currentImage.Recycle ();
 			}
 
 			currentImageUri = receivedImage;
 			currentImageUris = null;
 
-			string _path = "";
-			_path = BitmapHelpers.GetRealPathFromURI (this, currentImageUri);
+			string path = BitmapHelpers.GetRealPathFromURI (this, currentImageUri);
 
 			// Use ImageView height if available
 			int displayHeight = this.Resources.DisplayMetrics.HeightPixels;
 			// Before layout the view height is zero, so the screen width is used as the target
 			// height.
-			int imageHeight = _imageView.Height;
+			int imageHeight = imageView.Height;
 			if (imageHeight <= 0)
 				imageHeight = this.Resources.DisplayMetrics.WidthPixels;
 
 			int realWidth=0;
 			int realHeight=0;
 			long fileSize = 0;
-			if (_path != "" )
+			if (path != "" )
 			{
 				try
 				{
-					currentImage = BitmapHelpers.LoadAndResizeBitmap (_path, imageHeight, displayHeight, ref realWidth, ref realHeight);
+					currentImage = BitmapHelpers.LoadAndResizeBitmap (path, imageHeight, displayHeight, ref realWidth, ref realHeight);
 					ParcelFileDescriptor fd = this.ContentResolver.OpenFileDescriptor (this.currentImageUri, "r");
 					fileSize = fd.StatSize;
 
 					if (currentImage != null)
 					{
-						_imageView.SetImageBitmap (currentImage);
+						imageView.SetImageBitmap (currentImage);
 
 						UpdateImageInfoText (
 							GetString (Resource.String.strWidth) + ": " + realWidth.ToString() + "px, " +
@@ -869,9 +862,7 @@ namespace FPUploader
 			if (this.currentImageUris != null) {
 				nameResTemp = BitmapHelpers.GetRealPathFromURI (this, this.currentImageUris);
 			} else {
-				string nameResTempSingle;
-				nameResTempSingle = BitmapHelpers.GetRealPathFromURI (this, this.currentImageUri);
-				nameResTemp = new string[]{nameResTempSingle};
+				nameResTemp = new string[]{BitmapHelpers.GetRealPathFromURI (this, this.currentImageUri)};
 			}
 
 			string[] nameRes = new String[nameResTemp.Length];
@@ -894,7 +885,7 @@ namespace FPUploader
 						if (imageInfo.FileSize > 0 && nameRes [i] != "")
 						{
 							UpdateImageInfoText (
-								"#" + ((int)(i + 1)).ToString() + " " +								
+								"#" + (i + 1).ToString() + " " +								
 								GetString (Resource.String.strWidth) + ": " + imageInfo.Width.ToString() + "px, " +
 								GetString (Resource.String.strHeight) + ": " + imageInfo.Height.ToString () + "px \n " +
 								GetString (Resource.String.strFileSize) + ": " + Math.Round (imageInfo.FileSize / 1024.0, 2).ToString () + "KB");
@@ -918,9 +909,6 @@ namespace FPUploader
 
 			if (imageFileList [0] != "")
 			{
-				FindViewById<ProgressBar> (Resource.Id.progressBar1);
-				FindViewById<TextView> (Resource.Id.textProgress);
-
 				Intent intent = new Intent (this, typeof(ImageUploadService));
 				intent.SetAction ("obbetra.fastpicuploader.uploadimageservice");
 
