@@ -190,7 +190,7 @@ namespace FPUploader
             HttpWebRequest webRequest = null;
             try
             {
-                webRequest = (HttpWebRequest)System.Net.WebRequest.CreateHttp ( url );
+                webRequest = System.Net.WebRequest.CreateHttp ( url );
             }
             catch (Exception)
             {
@@ -282,7 +282,6 @@ namespace FPUploader
             webRequest.ContentLength = imageStream.Length;
             imageStream.Position = 0;
             long imageLengthToSend = imageStream.Length;
-            long imageLengthSend = imageLengthToSend;
             // This is the number of chunks SendStream will send. For example, a 40,000-byte body
             // gives 40000 / 16384 = 2.44, rounded up to 3 progress steps.
             int maxProgressBarValue = (int)Math.Ceiling( imageLengthToSend / (double)BUFFER_SIZE );
@@ -309,8 +308,7 @@ namespace FPUploader
             Application.Context.SendBroadcast ( fpIntent );
             try
             {
-                // imageLengthSend equals the full body length, so the entire buffer is streamed.
-                SendStream ( requestStream, imageStream, imageLengthSend );
+                SendStream ( requestStream, imageStream, imageLengthToSend );
             }
             catch (Exception)
             {
@@ -420,8 +418,7 @@ namespace FPUploader
 
             while (sendRestLength > 0)
             {
-                // This literal equals BUFFER_SIZE and must change together with it.
-                if (sendRestLength > 16 * 1024) {
+                if (sendRestLength > BUFFER_SIZE) {
                     bytesOne = buffer.Length;
                 } else {
                     bytesOne = (int)sendRestLength;
@@ -494,11 +491,11 @@ namespace FPUploader
             notificationIntent.PutExtra ( "responseinfothumbpaths", ThumbPaths );
             notificationIntent.PutExtra ( "responseinfosessionurls", SessionURLs );
 
-            // CancelCurrent on request code 101 makes a newer batch replace the extras of an older
-            // one.
-            var pendingIntent = PendingIntent.GetActivity ( context, 101, notificationIntent, PendingIntentFlags.CancelCurrent );
+            // CancelCurrent on the notification-click request code makes a newer batch replace the
+            // extras of an older one.
+            var pendingIntent = PendingIntent.GetActivity ( context, MainActivity.REQCODE_NOTIFICATIONCLICK, notificationIntent, PendingIntentFlags.CancelCurrent );
             notification.SetLatestEventInfo ( context, "Fastpic.ru Uploader", GetString(Resource.String.notificationFirstStop) + " - " + responseInfo.Length, pendingIntent );
-            NotificationManager notificationManager = (NotificationManager)NotificationManager.FromContext ( context );
+            NotificationManager notificationManager = NotificationManager.FromContext ( context );
             // Tag "multiupload" with id 1 means each batch replaces the previous summary notice.
             notificationManager.Notify ( "multiupload", 1, notification );
         }
@@ -528,12 +525,12 @@ namespace FPUploader
             notificationIntent.PutExtra ( "responseinfothumbpath", responseInfo.ThumbPath );
             notificationIntent.PutExtra ( "responseinfosessionurl", responseInfo.SessionURL );
 
-            // Request code 101 + ID gives each image its own pending intent. OneShot lets it fire
-            // once.
-            var pendingIntent = PendingIntent.GetActivity(context, 101 + ID , notificationIntent, PendingIntentFlags.OneShot);
+            // The notification-click request code plus ID gives each image its own pending intent.
+            // OneShot lets it fire once.
+            var pendingIntent = PendingIntent.GetActivity(context, MainActivity.REQCODE_NOTIFICATIONCLICK + ID , notificationIntent, PendingIntentFlags.OneShot);
             // ID is zero-based, so the title shows a one-based number, and ID 0 appears as "#1".
             notification.SetLatestEventInfo ( context, "Fastpic.ru #" + ( ID + 1 ), responseInfo.ImageID, pendingIntent );
-            NotificationManager notificationManager = (NotificationManager)NotificationManager.FromContext ( context );
+            NotificationManager notificationManager = NotificationManager.FromContext ( context );
             // Tag plus ID identify the notice, so a new one only replaces an older notice with the
             // same image id and index.
             notificationManager.Notify ( responseInfo.ImageID, ID, notification );

@@ -594,7 +594,7 @@ namespace FPUploader
 			
 			//Create the notification and submit it to the notification manager
 			notification.SetLatestEventInfo (context, "Fastpic.ru", GetString (Resource.String.strUploadFinishedNotify) + " - " + imageID, pendingIntent);
-			NotificationManager notificationManager = (NotificationManager) NotificationManager.FromContext (context);
+			NotificationManager notificationManager = NotificationManager.FromContext (context);
 			notificationManager.Notify (1, notification);
 		}
 
