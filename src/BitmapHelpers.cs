@@ -187,7 +187,7 @@ namespace FPUploader
                 
                 return null;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return null;
             }
@@ -237,11 +237,11 @@ namespace FPUploader
         string resizedPath = "";
 
         //check mime-type for determining to continue or not
-        string imgs = options.OutMimeType;
+        string mimeType = options.OutMimeType;
 
         String mimeTypeExtension = "jpg";
         Bitmap.CompressFormat compressFormat = Bitmap.CompressFormat.Jpeg;
-        switch (imgs)
+        switch (mimeType)
         {
             case "image/jpeg":
                 mimeTypeExtension = "jpg";
@@ -273,7 +273,7 @@ namespace FPUploader
         {
 
             //get scale factor
-            double mImageScale = 1;
+            double imageScale = 1;
             int newHeight = originalHeight;
             int newWidth = originalWidth;
             int inSampleSize = 1;
@@ -285,16 +285,16 @@ namespace FPUploader
             {
                 //initial resize to not waste memory not using full Bitmap decoding?
                 inSampleSize = originalWidth / ResizePixels;
-                mImageScale = (double)ResizePixels / originalWidth;
+                imageScale = (double)ResizePixels / originalWidth;
             }
             else
             {
                 inSampleSize = originalHeight / ResizePixels;
-                mImageScale = (double)ResizePixels / originalHeight;
+                imageScale = (double)ResizePixels / originalHeight;
             }
 
-            newWidth = (int)System.Math.Round(mImageScale * originalWidth);
-            newHeight = (int)System.Math.Round(mImageScale * originalHeight);
+            newWidth = (int)System.Math.Round(imageScale * originalWidth);
+            newHeight = (int)System.Math.Round(imageScale * originalHeight);
 
             options.InSampleSize = inSampleSize;
             options.InJustDecodeBounds = false;
@@ -339,7 +339,7 @@ namespace FPUploader
                 }
                 catch (Java.IO.IOException){ }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // An exception gives "", but the file may already be partly written and outInfo
                 // may hold the new sizes.
