@@ -26,8 +26,8 @@ namespace FPUploader
 
         private void CreateDirectoryForPictures()
         {
-            // If storage is not mounted, imgDir stays as it was, possibly null, and GoMain builds
-            // the photo file from it anyway.
+            // If storage is not mounted, imgDir stays as it was, possibly null, and StartCamera
+            // builds the photo file from it anyway.
             if (Android.OS.Environment.ExternalStorageState == Android.OS.Environment.MediaMounted)
             {
                 imgDir = new File(
@@ -40,7 +40,7 @@ namespace FPUploader
             }
         }
 
-        protected void GoMain()
+        protected void StartCamera()
         {
             CreateDirectoryForPictures();
 
@@ -77,12 +77,12 @@ namespace FPUploader
                     imgUri = Android.Net.Uri.Parse(bundle.GetString("imageuri"));
                 else
                 {
-                    GoMain();
+                    StartCamera();
                 }
             }
             else
             {
-                GoMain();
+                StartCamera();
             }
 		}
 
