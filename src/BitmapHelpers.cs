@@ -100,12 +100,12 @@ namespace FPUploader
 
     public static string[] GetRealPathFromURI(Context context, Android.Net.Uri[] contentUri)
     {
-        string[] resizedPath = new string[contentUri.Length];
+        string[] realPath = new string[contentUri.Length];
         for (int i = 0; i < contentUri.Length; i++)
         {
-            resizedPath[i] = GetRealPathFromURI(context, contentUri[i]);
+            realPath[i] = GetRealPathFromURI(context, contentUri[i]);
         }
-        return resizedPath;
+        return realPath;
     }
     public static string GetRealPathFromURI(Context context, Android.Net.Uri contentUri)
         {
